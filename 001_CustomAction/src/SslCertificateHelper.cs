@@ -21,6 +21,7 @@ using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Extension;
 using SbaCommon;
 using SbaServiceCore.Helpers;
+using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
 
 namespace CustomAction
 {
@@ -318,7 +319,7 @@ namespace CustomAction
             return resultCerts;
         }
 
-        private static void NetshAddCert(X509Certificate cert, string ipPort, string appid)
+        private static void NetshAddCert(X509Certificate2 cert, string ipPort, string appid)
         {
             var arguments = new StringBuilder();
             arguments.Append("http add sslcert ipport=");

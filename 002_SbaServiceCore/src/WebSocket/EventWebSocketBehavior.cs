@@ -2,6 +2,7 @@ using System;
 using WebSocketSharp;
 using WebSocketSharp.Server;
 using SbaCommon;
+using Logger = SbaCommon.Logger;
 
 namespace SbaServiceCore.WebSocket
 {

@@ -1,0 +1,12 @@
+namespace SbaCommon.Localization
+{
+    /// <summary>
+    /// Names of the messages in LocalizedUtils.resx.
+    /// </summary>
+    public enum LocalizedMessagesId
+    {
+        PasswordDecryptionError,
+        EncryptionStringNullOrEmpty,
+        UnconfigureFailure
+    }
+}

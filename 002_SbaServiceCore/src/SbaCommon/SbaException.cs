@@ -1,0 +1,11 @@
+using System;
+
+namespace SbaCommon
+{
+    public class SbaException : Exception
+    {
+        public SbaException(string message) : base(message)
+        {
+        }
+    }
+}
