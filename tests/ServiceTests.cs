@@ -5,6 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Text;
+using System.Threading;
 using CustomAction;
 using Microsoft.Deployment.WindowsInstaller;
 using SbaCommon.Consts;
@@ -153,14 +154,16 @@ namespace Sba.Tests
 
         /// <summary>
         /// Mono's pipe listener can reset a connection that follows another at once (README), which
-        /// fails the action before the service has changed anything: it is then run again.
+        /// fails the action before the service has changed anything: it is then run again, a little
+        /// later each time.
         /// </summary>
         private static ActionResult UninstallUntilSuccess(string password)
         {
             string output;
             var result = ActionResult.Failure;
-            for (var attempt = 0; attempt < 10 && result != ActionResult.Success; attempt++)
+            for (var attempt = 0; attempt < 30 && result != ActionResult.Success; attempt++)
             {
+                Thread.Sleep(attempt * 100);
                 result = Uninstall(password, out output);
             }
 

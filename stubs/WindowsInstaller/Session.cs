@@ -60,15 +60,8 @@ namespace Microsoft.Deployment.WindowsInstaller
         {
             foreach (var pair in (data ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                var separator = pair.IndexOf('=');
-                if (separator < 0)
-                {
-                    _values[pair] = string.Empty;
-                }
-                else
-                {
-                    _values[pair.Substring(0, separator)] = pair.Substring(separator + 1);
-                }
+                var keyAndValue = pair.Split(new[] { '=' }, 2);
+                _values[keyAndValue[0]] = keyAndValue.Length > 1 ? keyAndValue[1] : string.Empty;
             }
         }
 
