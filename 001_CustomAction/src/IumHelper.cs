@@ -172,10 +172,8 @@ namespace CustomAction
 
                 // Set access settings
                 dSecurity = AddUserAccess( dSecurity, worldSid, FileSystemRights.Read);
-                // SYSTEM and Administrators are given by name, so they resolve only where those
-                // names match the OS language.
-                dSecurity = AddUserAccess( dSecurity, "SYSTEM", FileSystemRights.FullControl);
-                dSecurity = AddUserAccess( dSecurity, "Administrators", FileSystemRights.FullControl);
+                dSecurity = AddUserAccess( dSecurity, new SecurityIdentifier(WellKnownSidType.LocalSystemSid, null), FileSystemRights.FullControl);
+                dSecurity = AddUserAccess( dSecurity, new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null), FileSystemRights.FullControl);
 
                 //Finally apply the changes
                 dInfo.SetAccessControl(dSecurity);

@@ -352,33 +352,35 @@ namespace CustomAction
             };
             // Process.Start returns null when no new process is started, which is treated as an
             // error.
-            var process = Process.Start(processStartInfo);
-            if (process == null)
+            using (var process = Process.Start(processStartInfo))
             {
-                throw new Exception("Error creating Netsh process");
-            }
+                if (process == null)
+                {
+                    throw new Exception("Error creating Netsh process");
+                }
 
-            // Both streams are read to the end before waiting, so the output is complete when the
-            // exit code is checked.
-            var errorText = process.StandardError.ReadToEnd();
-            outputText = process.StandardOutput.ReadToEnd();
+                // Both streams are read to the end before waiting, so the output is complete when the
+                // exit code is checked.
+                var errorText = process.StandardError.ReadToEnd();
+                outputText = process.StandardOutput.ReadToEnd();
 
-            process.WaitForExit();
+                process.WaitForExit();
 
-            // A nonzero exit becomes an exception carrying the arguments, code and both outputs.
-            // Callers catch it and log or return false.
-            if (process.ExitCode != 0)
-            {
-                var error = new StringBuilder();
-                error.Append("Error running Netsh process, arguments: ");
-                error.Append(arguments.ToString());
-                error.Append("Error code: ");
-                error.Append(process.ExitCode);
-                error.Append("Output text: ");
-                error.Append(outputText);
-                error.Append("Error text: ");
-                error.Append(errorText);
-                throw new Exception(error.ToString());
+                // A nonzero exit becomes an exception carrying the arguments, code and both outputs.
+                // Callers catch it and log or return false.
+                if (process.ExitCode != 0)
+                {
+                    var error = new StringBuilder();
+                    error.Append("Error running Netsh process, arguments: ");
+                    error.Append(arguments.ToString());
+                    error.Append("Error code: ");
+                    error.Append(process.ExitCode);
+                    error.Append("Output text: ");
+                    error.Append(outputText);
+                    error.Append("Error text: ");
+                    error.Append(errorText);
+                    throw new Exception(error.ToString());
+                }
             }
         }
     }
