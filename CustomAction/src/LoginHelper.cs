@@ -100,7 +100,7 @@ namespace CustomAction
             try
             {
                 client = ChannelFactory<IAdminUserSettings>.CreateChannel(
-                    AdminUserSettingsPipeConsts.GetBinding(), new EndpointAddress("net.pipe://localhost/Sba/AdminSettings"));
+                    AdminUserSettingsPipeConsts.GetBinding(), new EndpointAddress(AdminUserSettingsPipeConsts.Address));
 
                 var response = client.IsAdminPasswordConfigured();
                 ((ICommunicationObject)client).Close();
@@ -139,7 +139,7 @@ namespace CustomAction
             try
             {
                 client = ChannelFactory<IAdminUserSettings>.CreateChannel(
-                    AdminUserSettingsPipeConsts.GetBinding(), new EndpointAddress("net.pipe://localhost/Sba/AdminSettings"));
+                    AdminUserSettingsPipeConsts.GetBinding(), new EndpointAddress(AdminUserSettingsPipeConsts.Address));
 
                 var response = client.Login(passwordHex);
                 ((ICommunicationObject)client).Close();
@@ -168,7 +168,7 @@ namespace CustomAction
             try
             {
                 client = ChannelFactory<IUninstallUnconfigure>.CreateChannel(
-                    UninstallUnconfigureConsts.GetBinding(), new EndpointAddress("net.pipe://localhost/Sba/Uninstall"));
+                    UninstallUnconfigureConsts.GetBinding(), new EndpointAddress(UninstallUnconfigureConsts.Address));
 
                 client.Uninstall(loginToken);
                 ((ICommunicationObject)client).Close();
