@@ -52,13 +52,13 @@ namespace CustomAction
         private void OkClick(Window window)
         {
             ErrorVisable = Visibility.Hidden;
-            var ba = new HarvestPasswordEventArgs();
+            var eventArgs = new HarvestPasswordEventArgs();
             // Throws NullReferenceException if nothing has subscribed; the EnterPassword
             // constructor always subscribes.
-            HarvestPassword(this, ba);
+            HarvestPassword(this, eventArgs);
 
             string loginToken;
-            Result = LoginHelper.LoginSba(ba.Password, out loginToken);
+            Result = LoginHelper.LoginSba(eventArgs.Password, out loginToken);
 
             if (Result == ErrorCodes.FormResultNoResultIntialValue)
             {
